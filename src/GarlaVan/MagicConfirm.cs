@@ -115,7 +115,7 @@ namespace GarlaVan
             // Кнопки — через общий билдер; у «ОК» есть серая плашка
             // недоступности, свечение и искры.
             RectTransform okArea = MagicPanel.CreateButtonArea(window, "ok", Areas, OnOk,
-                null, activeGray: true);
+                null, strong: true);
             okGray = MagicPanel.CreateGray(okArea, "MagicBench/gray_ok");
             okButton = okArea.GetComponent<Button>();
             okGlow = okArea.Find("Glow").GetComponent<Image>();

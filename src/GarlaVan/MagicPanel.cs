@@ -428,7 +428,7 @@ namespace GarlaVan
             // A staff only goes up in its own direction, one level at a time. At MaxLevel there is
             // no next step.
             if (Enchant.TryGetStaff(slotItem, out current, out currentLevel) &&
-                current == type && currentLevel < Enchant.MaxLevel)
+                current == type && currentLevel < StaffType.MaxLevel)
             {
                 level = currentLevel + 1;
                 return true;
@@ -513,7 +513,7 @@ namespace GarlaVan
                     e.Label.text = "<color=#FFD94A>" + Translations.Get("$garlavan_label_upgrade") + " " +
                                    Translations.Get("$garlavan_lvl") + " " + stepLevel + "</color>";
                 }
-                else if (slotType == info.Type && slotLevel >= Enchant.MaxLevel)
+                else if (slotType == info.Type && slotLevel >= StaffType.MaxLevel)
                 {
                     e.Label.text = Translations.Get("$garlavan_label_max");
                 }
@@ -534,7 +534,7 @@ namespace GarlaVan
             {
                 hint.text = Translations.Get("$garlavan_hint_choose");
             }
-            else if (slotType != null && slotLevel >= Enchant.MaxLevel)
+            else if (slotType != null && slotLevel >= StaffType.MaxLevel)
             {
                 hint.text = Translations.Get("$garlavan_max");
             }
@@ -782,8 +782,9 @@ namespace GarlaVan
             rt.offsetMax = Vector2.zero;
         }
 
-        public static void Place(RectTransform rt, Rect area)
+        public static void Place(Transform transform, Rect area)
         {
+            RectTransform rt = (RectTransform)transform;
             // Anchors take the parent's fractions directly. Zero offsets keep the rect exactly on
             // that area at any size.
             rt.anchorMin = area.min;
@@ -923,7 +924,7 @@ namespace GarlaVan
         // Auto-Size считает каждую подпись отдельно — у кнопок выходят
         // разные размеры. Берём самый мелкий из нужных и фиксируем его на
         // всех: ряд читается как одна строка.
-        public static void UniformSize(IList<TMP_Text> texts)
+        public static void UniformSize(params IList<TMP_Text> texts)
         {
             // Example: auto-sized 14, 11 and 12 become 11 on all three.
             float min = float.MaxValue;

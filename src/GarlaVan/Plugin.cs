@@ -75,7 +75,7 @@ namespace GarlaVan
         private void OnDestroy()
         {
             // This removes only the patches made under this plugin's id.
-            harmony?.UnpatchSelf();
+            harmony?.UnpatchAll(harmony.Id);
         }
 
         private void AddContent()

@@ -4,13 +4,6 @@ using HarmonyLib;
 
 namespace TalveBex
 {
-    public enum DamageGroup
-    {
-        Melee,
-        Ranged,
-        Magic
-    }
-
     internal static class DamageGroups
     {
         /// <summary>
