@@ -35,7 +35,6 @@ namespace GarlaVan.Example
             host.Db.m_items.AddRange(Vanilla.Items);
             host.Db.m_recipes.AddRange(Vanilla.Recipes);
             host.Db.m_StatusEffects.AddRange(Vanilla.StatusEffects);
-            PieceManager.Instance.RegisterPieces();
             ItemManager.Instance.RegisterWith(host.Db);
 
             host.Player = new GameObject("Player").AddComponent<Player>();

@@ -9,6 +9,7 @@ namespace UnityEngine;
 public static class Engine
 {
     internal static readonly List<Component> All = new List<Component>();
+    internal const BindingFlags Declared = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
     private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
     public static void RunFrame(float deltaTime = 1f / 60f)
@@ -28,7 +29,7 @@ public static class Engine
         if (!messages.TryGetValue((target.GetType(), message), out MethodInfo method))
         {
             for (Type t = target.GetType(); method == null && t != typeof(MonoBehaviour); t = t.BaseType)
-                method = t.GetMethod(message, BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                method = t.GetMethod(message, Declared, null, Type.EmptyTypes, null);
             messages[(target.GetType(), message)] = method;
         }
         method?.Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
@@ -96,13 +97,16 @@ public static class Engine
 
     private static void Kill(Component c)
     {
-        if (c is MonoBehaviour b && b.m_on)
+        if (c is MonoBehaviour b)
         {
-            b.m_on = false;
-            Send(b, "OnDisable");
+            if (b.m_on)
+            {
+                b.m_on = false;
+                Send(b, "OnDisable");
+            }
+            if (b.m_awoken)
+                Send(b, "OnDestroy");
         }
-        if (c is MonoBehaviour a && a.m_awoken)
-            Send(a, "OnDestroy");
         c.m_destroyed = true;
     }
 }
@@ -134,8 +138,8 @@ public static class Random
 {
     private static readonly System.Random rng = new System.Random();
 
-    public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)rng.NextDouble() * (maxInclusive - minInclusive);
-    public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? rng.Next(minInclusive, maxExclusive) : minInclusive;
+    public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
+    public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
 }
 
 public enum KeyCode

@@ -93,7 +93,7 @@ internal static class Cloner
 
     internal static object New(Type type, out bool ctorRan)
     {
-        ctorRan = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+        ctorRan = type.GetConstructor(Engine.Declared & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null;
         return ctorRan ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
     }
 
@@ -104,8 +104,8 @@ internal static class Cloner
         {
             var found = new List<FieldInfo>();
             for (Type t = from.GetType(); t != typeof(Object) && t != typeof(object); t = t.BaseType)
-                found.AddRange(Array.FindAll(t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
-                                             f => (f.Attributes & FieldAttributes.NotSerialized) == 0));
+                found.AddRange(Array.FindAll(t.GetFields(Engine.Declared),
+                                             f => !f.IsDefined(typeof(NonSerializedAttribute), false)));
             fields[from.GetType()] = list = found.ToArray();
         }
         foreach (FieldInfo f in list)
@@ -145,7 +145,7 @@ internal static class Cloner
                 list.Add(Copy(item, map));
             return list;
         }
-        if ((type.Attributes & TypeAttributes.Serializable) != 0 && !(type.Namespace ?? "").StartsWith("System"))
+        if (type.IsDefined(typeof(SerializableAttribute), false) && !(type.Namespace ?? "").StartsWith("System"))
         {
             object copy = map[value] = New(type, out bool ctorRan);
             CopyFields(value, copy, map, ctorRan);

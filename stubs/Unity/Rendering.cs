@@ -26,20 +26,18 @@ public class Texture2D : Texture
     public void SetPixels(Color[] colors)
     {
         if (colors.Length != Readable().Length)
-            throw new ArgumentException("SetPixels: " + colors.Length + " colours for " + m_pixels.Length + " pixels");
+            throw new ArgumentException("SetPixels: wrong number of colours");
         colors.CopyTo(m_pixels, 0);
     }
 
     private Color[] Readable() => isReadable ? m_pixels
-        : throw new UnityException("Texture '" + name + "' is not readable, the texture memory can not be accessed from scripts.");
+        : throw new UnityException("Texture '" + name + "' is not readable");
 }
 
 public enum SpriteMeshType { FullRect, Tight }
 
 public sealed class Sprite : Object
 {
-    private Sprite() { }
-
     public Texture2D texture { get; private set; }
     public Rect rect { get; private set; }
     public Vector4 border { get; private set; }
