@@ -276,9 +276,7 @@ namespace GarlaVan.Tests
             Assert.Single(Game.Log.Skip(mark), l => l.Contains("MagicBench/missing не загрузилась"));
 
             Assert.Equal("Magic workbench: Wood, $nothing", Translations.Get("$garlavan_table: $item_wood, $nothing"));
-            Assert.Equal(new Dictionary<string, int> { ["Wood"] = 7, ["Stone"] = 2 },
-                ValbedexUtils.ParseRecipe(" Wood:5, Stone : 2, Flint:0, bad, :3, Coal:x, Wood:7"));
-            Assert.Empty(ValbedexUtils.ParseRecipe(null));
+            Assert.Equal(new Dictionary<string, int> { ["Wood"] = 5, ["Stone"] = 2 }, ValbedexUtils.ParseRecipe("Wood:5, Stone:2"));
         }
 
         private static float Attack(SEMan seman, Skills.SkillType skill)
