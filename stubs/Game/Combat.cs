@@ -17,7 +17,6 @@ public class HitData
     public int m_statusEffectHash;
     public Vector3 m_point;
     public Character m_attacker;
-    public Skills.SkillType m_skill;
 
     public float GetTotalDamage() => m_damage.GetTotalDamage();
 

@@ -7,12 +7,9 @@ public class Localization
     private static Localization s_instance;
     private static readonly Regex Token = new Regex(@"\$[A-Za-z0-9_]+");
     private readonly Dictionary<string, Dictionary<string, string>> m_words = new Dictionary<string, Dictionary<string, string>>();
-    private string m_language = "English";
+    private readonly string m_language = "English";
 
     public static Localization instance => s_instance ??= new Localization();
-
-    // Host-facing.
-    public void SetLanguage(string language) => m_language = language;
 
     // Each "$token" known in the current language becomes its word; unknown ones stay as they are.
     public string Localize(string text)
@@ -21,10 +18,7 @@ public class Localization
         return Token.Replace(text, m => words.TryGetValue(m.Value.Substring(1), out string word) ? word : m.Value);
     }
 
-    // To the current language; keys are taken with or without the leading "$".
-    public void AddWord(string key, string value) => Words(m_language)[key.TrimStart('$')] = value;
-
-    // Host/Jotunn-facing.
+    // Host/Jotunn-facing; keys are taken with or without the leading "$".
     public void AddWords(string language, IDictionary<string, string> words)
     {
         Dictionary<string, string> into = Words(language);

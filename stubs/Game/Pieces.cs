@@ -96,18 +96,13 @@ public class ZNetView : MonoBehaviour
 {
     // Not serialized: each instance gets its own ZDO in Awake.
     [NonSerialized] public ZDO m_zdo;
-    private bool m_owner;
 
-    private void Awake()
-    {
-        m_zdo = new ZDO();
-        m_owner = true;
-    }
+    private void Awake() => m_zdo = new ZDO();
 
     public bool IsValid() => m_zdo != null;
     public ZDO GetZDO() => m_zdo;
-    public void ClaimOwnership() => m_owner = true;
-    public bool IsOwner() => m_owner;
+    // One player and no server here: this machine always owns what it sees.
+    public void ClaimOwnership() { }
 }
 
 // The saved values of one networked object, by key.

@@ -12,7 +12,6 @@ public static class Logger
 {
     public static event Action<string, string> OnLog; // host/test-facing: (level, text)
 
-    public static void LogDebug(object data) => Log("Debug", data);
     public static void LogInfo(object data) => Log("Info", data);
     public static void LogWarning(object data) => Log("Warning", data);
     public static void LogError(object data) => Log("Error", data);

@@ -12,8 +12,6 @@ public class UnityEvent
     private List<UnityAction> m_calls = new List<UnityAction>();
 
     public void AddListener(UnityAction call) => m_calls.Add(call);
-    public void RemoveListener(UnityAction call) => m_calls.Remove(call);
-    public void RemoveAllListeners() => m_calls.Clear();
 
     public void Invoke()
     {

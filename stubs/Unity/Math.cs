@@ -60,7 +60,6 @@ public struct Rect
     public Rect(float x, float y, float width, float height) => (this.x, this.y, this.width, this.height) = (x, y, width, height);
 
     public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-    public float xMin => x;
     public float yMin => y;
     public float xMax => x + width;
     public float yMax => y + height;
@@ -77,7 +76,6 @@ public struct Color
 
     public static Color white => new Color(1f, 1f, 1f);
     public static Color black => new Color(0f, 0f, 0f);
-    public static Color clear => new Color(0f, 0f, 0f, 0f);
     public static Color red => new Color(1f, 0f, 0f);
     public static Color Lerp(Color a, Color b, float t) => a + (b - a) * Mathf.Clamp01(t);
     public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);

@@ -20,7 +20,6 @@ public class Texture2D : Texture
 
     // Rows from the bottom up.
     public Color[] GetPixels() => (Color[])Readable().Clone();
-    public Color GetPixel(int x, int y) => Readable()[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
     public void Apply() => Readable();
 
     public void SetPixels(Color[] colors)

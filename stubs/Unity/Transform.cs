@@ -28,8 +28,6 @@ public class Transform : Component, IEnumerable
     public int childCount => m_children.Count;
     public Transform GetChild(int index) => m_children[index];
     public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator(); // a snapshot
-    public int GetSiblingIndex() => m_parent != null ? m_parent.m_children.IndexOf(this) : 0;
-
     public void SetAsLastSibling()
     {
         if (m_parent != null && m_parent.m_children.Remove(this))
