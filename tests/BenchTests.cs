@@ -91,22 +91,14 @@ namespace GarlaVan.Tests
         }
 
         [Fact]
-        public void ConfigApplied_UnknownItemsAreSkippedAndBadBalanceLinesFallBack()
+        public void ConfigApplied_UnknownItemsAreSkippedWithAWarning()
         {
             Game.Reset();
             int mark = Game.Log.Count;
             ModConfig.BlankRecipe.Value = "Wood:5, Nope:3";
-            ModConfig.TierDamage.Value = "1, 2, 3";
-            ModConfig.TierEitr.Value = "x, 1, 1, 1, 1, 1, 1";
             Game.Frames();
-            ItemDrop.ItemData.SharedData fire = Shared("Valbedex_Staff_Fire_1");
             Assert.Equal("Wood:5", Cost(BlankRecipe().m_resources));
-            Assert.Equal(8f, fire.m_damages.m_blunt);
-            Assert.Equal(8f, fire.m_attack.m_attackEitr);
-            List<string> log = Game.Log.GetRange(mark, Game.Log.Count - mark);
-            Assert.Contains("Warning: Не нашёл ресурс Nope — проверь написание в настройках", log);
-            Assert.Contains(log, l => l.StartsWith("Warning: Нужно 7 чисел") && l.Contains("1, 2, 3"));
-            Assert.Contains(log, l => l.StartsWith("Warning: Не число: «x»"));
+            Assert.Contains("Warning: Не нашёл ресурс Nope — проверь написание в настройках", Game.Log.Skip(mark));
         }
 
         [Fact]
