@@ -74,7 +74,7 @@ namespace GarlaVan
             Projectile shot = projectile.GetComponent<Projectile>();
             shot.m_hitEffects = Recolor.CloneEffects(shot.m_hitEffects, name, color, go => Recolor.ScaleVisual(go, scale));
             // The splash level is read once here, so a change applies after restart.
-            shot.m_aoe = type.HasAoe(level) ? Splash : 0f;
+            shot.m_aoe = type.Has(SpecialKind.BigBlast, level) ? BigSplash : type.HasAoe(level) ? Splash : 0f;
             if (type.Has(SpecialKind.PoisonPool, level))
             {
                 GameObject pool = PrefabManager.Instance.CreateEmptyPrefab(name + "_pool");
@@ -117,10 +117,6 @@ namespace GarlaVan
                 shared.m_attackStatusEffect = EffectOf(type, level);
 
                 Projectile shot = shared.m_attack.m_attackProjectile.GetComponent<Projectile>();
-                if (type.Has(SpecialKind.BigBlast, level))
-                {
-                    shot.m_aoe = BigSplash;
-                }
                 if (shot.m_spawnOnHit != null)
                 {
                     shot.m_spawnOnHit.GetComponent<Aoe>().m_damage = new HitData.DamageTypes { m_poison = burn / PoolSeconds };
