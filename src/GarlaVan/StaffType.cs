@@ -189,17 +189,17 @@ namespace GarlaVan
             fire.DefaultUpgradeCost[6] = "Eitr:7, Sap:7";
             fire.DefaultUpgradeCost[7] = "FlametalNew:4, CharredBone:13";
 
-            var frost = new StaffType { Element = "Water", Vanilla = "StaffFireball",
+            var water = new StaffType { Element = "Water", Vanilla = "StaffFireball",
                 DefaultEnchantCost = "Feathers:7, Resin:7", DefaultDirect = 100, DefaultEitrShare = 80,
                 EffectKey = "$garlavan_wet" };
-            frost.Specials.Add(new Special(5, SpecialKind.Soaked));
-            frost.Specials.Add(new Special(7, SpecialKind.Fan3));
-            frost.DefaultUpgradeCost[2] = "Feathers:13, Resin:13";
-            frost.DefaultUpgradeCost[3] = "Ooze:13, Iron:3";
-            frost.DefaultUpgradeCost[4] = "FreezeGland:7, Crystal:4";
-            frost.DefaultUpgradeCost[5] = "Needle:13, LinenThread:7";
-            frost.DefaultUpgradeCost[6] = "Eitr:7, Sap:7";
-            frost.DefaultUpgradeCost[7] = "CharredBone:13, FlametalNew:3";
+            water.Specials.Add(new Special(5, SpecialKind.Soaked));
+            water.Specials.Add(new Special(7, SpecialKind.Fan3));
+            water.DefaultUpgradeCost[2] = "Feathers:13, Resin:13";
+            water.DefaultUpgradeCost[3] = "Ooze:13, Iron:3";
+            water.DefaultUpgradeCost[4] = "FreezeGland:7, Crystal:4";
+            water.DefaultUpgradeCost[5] = "Needle:13, LinenThread:7";
+            water.DefaultUpgradeCost[6] = "Eitr:7, Sap:7";
+            water.DefaultUpgradeCost[7] = "CharredBone:13, FlametalNew:3";
 
             var poison = new StaffType { Element = "Poison", Vanilla = "StaffFireball", DotKind = "Poison",
                 DefaultEnchantCost = "Guck:7, Ooze:7", DefaultDirect = 30, DefaultDot = 90,
@@ -257,7 +257,7 @@ namespace GarlaVan
 
             // Elements.Build looks types up by Element, so this order does not set the button
             // order.
-            return new List<StaffType> { fire, frost, poison, earth, ice, arcane };
+            return new List<StaffType> { fire, water, poison, earth, ice, arcane };
         }
     }
 
