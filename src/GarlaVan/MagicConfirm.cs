@@ -81,14 +81,14 @@ namespace GarlaVan
 
             RectTransform window = MagicPanel.NewRect("Window", rootRect);
             window.anchorMin = window.anchorMax = new Vector2(0.5f, 0.5f);
-            // 585.8 × 760 matches the Aspect ratio, so the panel sprite is not stretched.
-            window.sizeDelta = new Vector2(585.8012f, WindowHeight);
+            // The width follows Aspect, so the panel sprite is not stretched.
+            window.sizeDelta = new Vector2(WindowHeight * Aspect, WindowHeight);
             window.gameObject.AddComponent<Image>().sprite = panel;
 
             TMP_Text sample = gui.m_recipeDecription;
-            TMP_Text mintSample = gui.m_recipeName;
-            titleL = Text(mintSample, window, "titleL", TextAlignmentOptions.Center, 10f);
-            titleR = Text(mintSample, window, "titleR", TextAlignmentOptions.Center, 10f);
+            TMP_Text nameSample = gui.m_recipeName;
+            titleL = Text(nameSample, window, "titleL", TextAlignmentOptions.Center, 10f);
+            titleR = Text(nameSample, window, "titleR", TextAlignmentOptions.Center, 10f);
             titleL.textWrappingMode = TextWrappingModes.NoWrap;
             titleR.textWrappingMode = TextWrappingModes.NoWrap;
             iconL = Icon(window, "circleL");
@@ -120,11 +120,11 @@ namespace GarlaVan
             okButton = okArea.GetComponent<Button>();
             okGlow = okArea.Find("Glow").GetComponent<Image>();
             okSparks = okArea.gameObject.AddComponent<UISparks>();
-            okText = Text(mintSample, okArea, null, TextAlignmentOptions.Center, 10f);
+            okText = Text(nameSample, okArea, null, TextAlignmentOptions.Center, 10f);
             okText.textWrappingMode = TextWrappingModes.NoWrap;
             RectTransform cancelArea = MagicPanel.CreateButtonArea(window, "cancel",
                 Areas, Close, null, false);
-            cancelText = Text(mintSample, cancelArea, null, TextAlignmentOptions.Center, 10f);
+            cancelText = Text(nameSample, cancelArea, null, TextAlignmentOptions.Center, 10f);
             cancelText.textWrappingMode = TextWrappingModes.NoWrap;
 
             MagicPanel.CreateButtonArea(window, "close", Areas, Close, null, false);
