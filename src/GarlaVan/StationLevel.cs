@@ -23,10 +23,10 @@ namespace GarlaVan
         /// </summary>
         internal static int Get(CraftingStation station)
         {
-            var zdo = station.m_nview;
-            return zdo == null || !zdo.IsValid()
+            var nview = station.m_nview;
+            return nview == null || !nview.IsValid()
                 ? 1
-                : Mathf.Clamp(zdo.GetZDO().GetInt(ZdoKey, 1), 1, MaxLevel);
+                : Mathf.Clamp(nview.GetZDO().GetInt(ZdoKey, 1), 1, MaxLevel);
         }
 
         // What this workbench's level cost to build (section "0. Workbench upgrades"),
@@ -34,11 +34,11 @@ namespace GarlaVan
         internal static Dictionary<string, int> GetPaid(CraftingStation station)
         {
             var paid = new Dictionary<string, int>();
-            var zdo = station.m_nview;
-            if (zdo == null || !zdo.IsValid()) return paid;
+            var nview = station.m_nview;
+            if (nview == null || !nview.IsValid()) return paid;
             // Malformed, empty or non-positive entries are skipped, and repeated names are summed.
             // For example, "Guck:13, Iron:7, Iron:2" gives Guck 13 and Iron 9.
-            foreach (var part in zdo.GetZDO().GetString(PaidKey, "").Split(','))
+            foreach (var part in nview.GetZDO().GetString(PaidKey, "").Split(','))
             {
                 var bits = part.Trim().Split(':');
                 if (bits.Length != 2 || bits[0].Trim().Length == 0 ||
