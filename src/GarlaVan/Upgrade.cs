@@ -23,7 +23,7 @@ namespace GarlaVan
             }
             // Level 1 is the base station, so the first paid step targets level 2. UpgradeCost is
             // indexed by target level.
-            if (targetLevel < 2 || targetLevel > 7)
+            if (targetLevel < 2 || targetLevel > StationLevel.MaxLevel)
             {
                 return list;
             }
@@ -62,7 +62,7 @@ namespace GarlaVan
             int current = StationLevel.Get(station);
             // 7 is the top level. This also keeps target within 2…7 for the UpgradeCost lookup
             // below.
-            if (current >= 7)
+            if (current >= StationLevel.MaxLevel)
             {
                 return;
             }
@@ -106,7 +106,7 @@ namespace GarlaVan
             ZNetView nview = station.m_nview;
             // Take ownership of the station's ZDO before writing the level to it.
             nview.ClaimOwnership();
-            nview.GetZDO().Set("valbedex_level", target);
+            nview.GetZDO().Set(StationLevel.ZdoKey, target);
             if (paid)
             {
                 // Only resources actually consumed are recorded.
