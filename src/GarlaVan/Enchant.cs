@@ -22,7 +22,7 @@ namespace GarlaVan
         /// The blank is recognised by its shared name token, not by its prefab.
         /// </summary>
         public static bool IsBlank(ItemDrop.ItemData item) =>
-            item != null && item.m_shared.m_name == "$garlavan_staff_blank";
+            item != null && item.m_shared.m_name == BlankStaff.Name;
 
         public static bool TryGetStaff(ItemDrop.ItemData item, out StaffType type, out int level)
         {
@@ -111,7 +111,7 @@ namespace GarlaVan
         {
             Inventory inv = player.GetInventory();
             // Levels run from 1 to 7, and the item must still be in the player's inventory.
-            if (item == null || !inv.ContainsItem(item) || level < 1 || level > 7)
+            if (item == null || !inv.ContainsItem(item) || level < 1 || level > StaffType.MaxLevel)
                 return false;
             // Only two steps are allowed: a blank to level 1, or the same staff type exactly one
             // level up. Skipping a level or switching element is refused.

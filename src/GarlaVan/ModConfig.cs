@@ -73,7 +73,7 @@ namespace GarlaVan
                 "Resources to enchant a blank staff into this staff (level 1). Format: Item:Amount, comma separated.");
             // Only levels 2..7 are bound here, because level 1 comes from the enchant cost.
             // CfgUpgradeCost needs at least 8 slots.
-            for (int lvl = 2; lvl <= 7; lvl++)
+            for (int lvl = 2; lvl <= StaffType.MaxLevel; lvl++)
                 type.CfgUpgradeCost[lvl] = Server(section, "Upgrade cost to level " + lvl,
                     type.DefaultUpgradeCost[lvl],
                     "Resources to upgrade the staff to level " + lvl + ". Needs workbench level " +

@@ -142,7 +142,7 @@ namespace GarlaVan
         /// Bench damage plus OverflowBonus percent per tier above 7. Ice level 7 (tier 10) with
         /// defaults: 125 × (1 + 0.05 × 3) = 143.75.
         /// </summary>
-        float Base(int level) => Balance.Damage(RequiredBench(level)) * (1 + Balance.OverflowBonus / 100f * Mathf.Max(0, Tier(level) - 7));
+        float Base(int level) => Balance.Damage(RequiredBench(level)) * (1 + Balance.OverflowBonus / 100f * Mathf.Max(0, Tier(level) - MaxLevel));
         /// <summary>
         /// Per shot. With defaults, Ice level 7: 143.75 × 40% × 0.5 (Fan3 from level 5) = 28.75 per
         /// shot, three shots.
