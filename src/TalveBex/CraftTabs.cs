@@ -204,7 +204,7 @@ namespace TalveBex
             RectTransform parent = (RectTransform)gui.m_tabUpgrade.transform;
             // Якоря и размеры — на самой кнопке, иначе вилка растягивает её по шапке.
             prevButton = MakeButton(gui, parent, buttonPrefix + "Prev", () => Go(gui, -1));
-            PlaceInTabRow(prevButton, 8f);
+            PlaceInTabRow(prevButton, Gap);
             nextButton = MakeButton(gui, parent, buttonPrefix + "Next", () => Go(gui, 1));
             // The second button starts 134 units after the first: 130 for the first button plus a
             // 4-unit gap.
