@@ -78,8 +78,6 @@ namespace GarlaVan
                 rect.pivot = rect.anchorMax = rect.anchorMin = new Vector2(1f, 1f);
                 rect.anchoredPosition = new Vector2(-3f, -1f);
                 rect.sizeDelta = new Vector2(40f, 22f);
-                text.alignment = TextAlignmentOptions.TopRight;
-                text.textWrappingMode = TextWrappingModes.NoWrap;
             }
             return text;
         }
